@@ -1,0 +1,126 @@
+using CommLayer;
+using DeviceLayerInterface;
+using FeaturesHandler;
+using NetworkLayout;
+using Security;
+using SecurityInterface;
+using System.Collections.Generic;
+using System.Linq;
+using Utility;
+
+/// <summary>
+/// Verifies by reading the password from the device and comparing it with the expected one; nothing
+/// is written to the device and EndCommunication does nothing.
+/// </summary>
+internal class FeaturePasswordStrategy : OwpStrategy
+{
+    private readonly List<IFeatureInfo> _featureInfos;
+
+    private OwpSecurityHandler _facade;
+    private byte[] _passwordToCheck;
+
+    public FeaturePasswordStrategy(int featureVersion, List<IFeatureInfo> featureInfos)
+    {
+        FeatureVersion = featureVersion;
+        _featureInfos = featureInfos;
+    }
+
+    protected int FeatureVersion { get; private set; }
+
+    /// <summary>
+    /// Check and authenticate the password to the device
+    /// </summary>
+    /// <param name="password">Password to authenticate</param>
+    /// <param name="commManager">Communication Manager to use</param>
+    /// <param name="profile">profile for the application with which to login</param>
+    /// <param name="setPassword">State if the password should be checked against the device.</param>
+    public override void VerifyPassword(byte[] password, ApplicationProfile profile, ICommunicationManager commManager
+        , bool setPassword, NetworkNode node)
+    {
+        // A null password becomes eight zero bytes, so with setPassword true the comparison
+        // expects that value rather than "no password".
+        if (password == null)
+            password = new byte[8];
+
+        // QM succeeds at once with no device traffic.
+        if (profile == ApplicationProfile.QM)
+        {
+            InvokePasswordVerified(OemProtectionStatus.Succeed, string.Empty);
+            return;
+        }
+
+        // With setPassword false, _passwordToCheck keeps its value from an earlier call on this
+        // instance, possibly null, and that decides the outcome below.
+        if (setPassword)
+            _passwordToCheck = password;
+
+        // A new handler per call; _facade is overwritten, so a second call before the first
+        // completes loses the first handler reference.
+        _facade = new OwpSecurityHandler(commManager);
+        _facade.PasswordReadCompleted += OwpFacadeOwpPasswordState;
+        _facade.PushPassword(node, _featureInfos, FeatureVersion);
+    }
+    /// <summary>
+    /// Authenticate the string password to the device
+    /// </summary>
+    /// <param name="password">Password string to authenticate</param>
+    /// <param name="commManager">Communication Manager to use</param>
+    /// <param name="profile">profile for the application with which to login</param>
+    /// <param name="setPassword">State if the password should be checked against the device.</param>
+    public override void VerifyPassword(string password, ApplicationProfile profile, ICommunicationManager commManager
+        , bool setPassword, NetworkNode node)
+    {
+        byte[] passwordDc = null;
+
+        if (!string.IsNullOrEmpty(password))
+            passwordDc = ConversionWrapper.ConversionDllWrapper.DeConvert(password);
+
+        VerifyPassword(passwordDc, profile, commManager, setPassword, node);
+    }
+    /// <summary>
+    /// Closing off Communication
+    /// </summary>
+    /// <param name="commManager">Communication Manager in use to close down</param>
+    /// <param name="devLayer">deviceLayer in use to close down</param>
+    public override void EndCommunication(ICommunicationManager commManager, IDeviceLayer devLayer)
+    {
+    }
+
+    private void OwpFacadeOwpPasswordState(object sender, OwpEventArgs owpEventArgs)
+    {
+        _facade.PasswordReadCompleted -= OwpFacadeOwpPasswordState;
+
+        var state = OemProtectionStatus.Succeed;
+
+        string message = string.Empty;
+
+        // Checks run in order and the first match wins: read failure, device has a password but
+        // none is expected, mismatch, then password expected but disabled on the device. A null
+        // PasswordData with password enabled counts as success.
+        if (!owpEventArgs.Success)
+        {
+            state = OemProtectionStatus.OemNotFailed;
+            message = Strings.ResourceStringSix;
+        }
+        // Password response received but no password to check
+        else if (owpEventArgs.PasswordData != null && _passwordToCheck == null)
+        {
+            state = OemProtectionStatus.OemFailed;
+            message = Strings.ResourceStringSeven;
+        }
+        // Password response received and it differs from the password to check
+        else if (owpEventArgs.PasswordData != null && !owpEventArgs.PasswordData.SequenceEqual(_passwordToCheck))
+        {
+            state = OemProtectionStatus.OemFailed;
+            message = Strings.ResourceStringNine;
+        }
+        else if (!owpEventArgs.PasswordEnabled && _passwordToCheck != null)
+        {
+            state = OemProtectionStatus.RequiredPasswordNotPresented;
+            message = Strings.ResourceStringFive;
+        }
+
+        InvokePasswordVerified(state, message);
+
+    }
+}
