@@ -37,11 +37,6 @@ internal class FeaturePasswordStrategy : OwpStrategy
     public override void VerifyPassword(byte[] password, ApplicationProfile profile, ICommunicationManager commManager
         , bool setPassword, NetworkNode node)
     {
-        // A null password becomes eight zero bytes, so with setPassword true the comparison
-        // expects that value rather than "no password".
-        if (password == null)
-            password = new byte[8];
-
         // QM succeeds at once with no device traffic.
         if (profile == ApplicationProfile.QM)
         {
@@ -58,7 +53,7 @@ internal class FeaturePasswordStrategy : OwpStrategy
         // completes loses the first handler reference.
         _facade = new OwpSecurityHandler(commManager);
         _facade.PasswordReadCompleted += OwpFacadeOwpPasswordState;
-        _facade.PushPassword(node, _featureInfos, FeatureVersion);
+        _facade.Init(node, _featureInfos, FeatureVersion);
     }
     /// <summary>
     /// Authenticate the string password to the device

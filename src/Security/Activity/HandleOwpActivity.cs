@@ -102,10 +102,12 @@ namespace Security.Activity
                 {
                     // A fresh token per run, so a cancel from an earlier run does not carry over.
                     _cancellationToken = new CancellationToken();
+                    _activityContent.StorageChangedEvent += OnStorageChanged;
                     _proxy.CommInitializationDone += OnCommInitializationDone;
                     _proxy.InitializeCommunication(_activityContent.WriteDevice.Node,
                         ReadWriteStatus.Write,
-                        false);
+                        false,
+                        _cancellationToken);
 
                     // The activity stays open here; OnCommInitializationDone finishes it when the
                     // proxy raises the event.
@@ -135,7 +137,7 @@ namespace Security.Activity
                 OwpStrategy owpStrategy = OemProtectionStrategyFactory.GetOwpStrategy(_activityContent.CommunicationManager, owpFeature.FeatureVersion, _activityContent.FeatureInfos);
                 owpStrategy.PasswordVerified += OnPasswordVerified;
                 // The result comes back asynchronously through OnPasswordVerified.
-                owpStrategy.VerifyPassword(_activityContent.OemWriteProtection?.Password, ApplicationProfile.Elmerex, _activityContent.CommunicationManager, false, _activityContent.WriteDevice.Node);
+                owpStrategy.VerifyPassword(_activityContent.OemWriteProtection?.Password, ApplicationProfile.Elmerex, _activityContent.CommunicationManager, true, _activityContent.WriteDevice.Node);
             }
         }
         #endregion
@@ -155,12 +157,12 @@ namespace Security.Activity
         }
 
         /// <summary>
-        /// Only Verified finishes successfully; every other status, including ones not matched
+        /// Only Succeed finishes successfully; every other status, including ones not matched
         /// below, goes to HandleUserActionOnOwpFailed.
         /// </summary>
         private void OnPasswordVerified(object sender, OemProtectionEventArgs e)
         {
-            if (e.Status == OemProtectionStatus.Verified)
+            if (e.Status == OemProtectionStatus.Succeed)
             {
                 OnSuccessfulPasswordVerification();
                 return;
@@ -168,7 +170,7 @@ namespace Security.Activity
 
             // A password given for a device that does not need one is treated as a failure with
             // its own message.
-            if (e.Status == OemProtectionStatus.NotRequired)
+            if (e.Status == OemProtectionStatus.RequiredPasswordNotPresented)
             {
                 _activityContent.LastExitCode = ExitCode.Failure;
                 _activityContent.StepAndGuiMessage = new Tuple<string, string>(Enum.GetName(typeof(HandleOwpActivityStep),
@@ -176,7 +178,7 @@ namespace Security.Activity
                 _activityContent.SetCurrentStep(Enum.GetName(typeof(HandleOwpActivityStep),
                     HandleOwpActivityStep.HandleOwp));
             }
-            else if (e.Status == OemProtectionStatus.Failed || e.Status == OemProtectionStatus.Locked)
+            else if (e.Status == OemProtectionStatus.OemFailed || e.Status == OemProtectionStatus.Locked)
             {
                 _activityContent.LastExitCode = ExitCode.Failure;
                 _activityContent.StepAndGuiMessage = new Tuple<string, string>(Enum.GetName(typeof(HandleOwpActivityStep),
@@ -185,8 +187,8 @@ namespace Security.Activity
                     HandleOwpActivityStep.HandleOwp));
             }
 
-            // For a status other than NotRequired, Failed or Locked, the exit code and message set
-            // earlier are left unchanged.
+            // For a status other than RequiredPasswordNotPresented, OemFailed or Locked, the exit
+            // code and message set earlier are left unchanged.
             HandleUserActionOnOwpFailed();
         }
 

@@ -6,7 +6,9 @@ namespace Security.Activity
     /// </summary>
     public enum HandleOwpActivityStep
     {
+        None,
         HandleOwp,
         OwpPasswordError,
+        ConnectDevice,
     }
 }

@@ -5,7 +5,7 @@ namespace Security.Activity
     using System.Globalization;
     using System.Collections.Generic;
     using ActivitiesInterface;
-    using ActivitiesInterface.LoggableEventArgs;
+    using static ActivitiesInterface.LoggableEventArgs;
     using CommLayerInterface;
     using CommLayer.InterfaceProxy;
     using DeviceLayerInterface;
@@ -57,10 +57,10 @@ namespace Security.Activity
                 {
                     // Completion arrives through CommInitializationDone, so the activity returns
                     // here without finishing.
+                    _proxy.CommInitializationDone += CommMonitor_DetectDone;
                     _proxy.InitializeCommunication(_activityContent.WriteDevice.Node,
                         ReadWriteStatus.Write,
                         _activityContent.RetryFailedComPorts);
-                    _proxy.CommInitializationDone += CommMonitor_DetectDone;
                     return;
                 }
             }

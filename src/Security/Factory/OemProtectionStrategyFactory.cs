@@ -21,7 +21,7 @@ namespace Security.Factory
 
             switch(commType)
             {
-                case CommType.TCP:
+                case CommType.Tcp:
                     return new ZentevikPasswordStrategy();
                 case CommType.Serial:
                     return new FeaturePasswordStrategy(featureVersion, featureInfos);
@@ -39,7 +39,7 @@ namespace Security.Factory
             var commType = commManager.CurrentCommType;
             switch (commType)
             {
-                case CommType.TCP:
+                case CommType.Tcp:
                     return new OemPasswordStrategy();
                 default:
                     return new NullOrpStrategy();

@@ -1,0 +1,16 @@
+using System;
+
+namespace SecurityInterface
+{
+    public class OemProtectionEventArgs : EventArgs
+    {
+        public OemProtectionEventArgs(OemProtectionStatus status, string message)
+        {
+            Status = status;
+            Message = message;
+        }
+
+        public OemProtectionStatus Status { get; private set; }
+        public string Message { get; private set; }
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using CapabilitiesModule;
+using NetworkLayout;
+using Utility;
+
+namespace SecurityInterface
+{
+    /// <summary>
+    /// Sets an access-level password on a device; the result comes through PasswordSet.
+    /// </summary>
+    public abstract class OrpStrategy
+    {
+        public event EventHandler<OemProtectionEventArgs> PasswordSet;
+
+        public abstract bool UserNeedToPresentPassword(ApplicationProfile profile);
+
+        public abstract void SetPassword(byte accessLevelId, byte[] password, ApplicationProfile profile, NetworkNode node);
+
+        public abstract void SetPassword(AccessLevel accessLevel, NetworkNode node);
+
+        protected void InvokePasswordSet(OemProtectionStatus status, string message)
+        {
+            PasswordSet?.Invoke(this, new OemProtectionEventArgs(status, message));
+        }
+    }
+}
