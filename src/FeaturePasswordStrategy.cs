@@ -49,8 +49,7 @@ internal class FeaturePasswordStrategy : OwpStrategy
         if (setPassword)
             _passwordToCheck = password;
 
-        // A new handler per call; _facade is overwritten, so a second call before the first
-        // completes loses the first handler reference.
+        // A new handler per call; each completion detaches from the handler that raised it.
         _facade = new OwpSecurityHandler(commManager);
         _facade.PasswordReadCompleted += OwpFacadeOwpPasswordState;
         _facade.Init(node, _featureInfos, FeatureVersion);
@@ -83,7 +82,7 @@ internal class FeaturePasswordStrategy : OwpStrategy
 
     private void OwpFacadeOwpPasswordState(object sender, OwpEventArgs owpEventArgs)
     {
-        _facade.PasswordReadCompleted -= OwpFacadeOwpPasswordState;
+        ((OwpSecurityHandler)sender).PasswordReadCompleted -= OwpFacadeOwpPasswordState;
 
         var state = OemProtectionStatus.Succeed;
 

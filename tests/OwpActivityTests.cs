@@ -58,13 +58,22 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("A", null)]
+        [InlineData(FeatureSet.Owp.FeatureId, null)]
+        [InlineData("A", NotRequired)]
         [InlineData("", NotRequired)]
-        public void Serial_V2_ReadsThePinOnlyWhenTheDeviceProtectsASelectedFeature(string enabledIds, string messageKey)
+        public void Serial_V2_ReadsThePinOnlyWhenTheDeviceListsOwpAsEnabled(string enabledIds, string messageKey)
         {
             var content = Program.CreateContent(CommType.Serial, "1234", "1234", 3, Protectable);
             content.WriteDevice.Node.OwpEnabledFeatureIds = enabledIds.Split(',', StringSplitOptions.RemoveEmptyEntries).ToList();
             AssertEnded(Run(new HandleOwpActivity(content, false), content), content, messageKey);
+        }
+
+        [Fact]
+        public void Serial_DeviceThatDoesNotAnswerFails()
+        {
+            var content = Program.CreateContent(CommType.Serial, "1234", "1234");
+            content.WriteDevice.Node.Answers = false;
+            Assert.IsType<FailurePurpose>(Run(new HandleOwpActivity(content, false), content));
         }
 
         [Fact]
@@ -107,10 +116,15 @@ namespace Tests
         [InlineData(5, true, "A", null)]
         [InlineData(5, true, "", Mismatch)]
         [InlineData(5, true, "A,B", Mismatch)]
+        [InlineData(3, false, "", null, "B")]
         public void Tcp_WithoutPassword_HoldsTheDeviceOwpStateAgainstTheProject(int version, bool enabled, string enabledIds,
-            string messageKey)
+            string messageKey, string projectFeatureMissingOnDevice = null)
         {
             var content = Program.CreateContent(CommType.Tcp, null, null, version, Protectable);
+            if (projectFeatureMissingOnDevice != null)
+            {
+                content.ConvertedFeatureConfigFileData.Insert(0, new FeatureSettings { FeatureId = projectFeatureMissingOnDevice });
+            }
             content.WriteDevice.Node.OwpEnabled = enabled;
             content.WriteDevice.Node.OwpEnabledFeatureIds = enabledIds.Split(',', StringSplitOptions.RemoveEmptyEntries).ToList();
             AssertEnded(Run(new HandleOwpActivity(content, false), content), content, messageKey);

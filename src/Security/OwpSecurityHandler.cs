@@ -111,10 +111,10 @@ namespace Security
 
             // the GET request is differnet in feature scripts V0 - V1 and V2 - ...
             var featureProperties = _owpScript.GetData(_enabledName);
-            // A null table ends the sequence without raising PasswordReadCompleted, and the caller
-            // is never notified.
+            // A null table means the state was not read, which is reported as a failed read.
             if (featureProperties == null)
             {
+                PasswordReadCompleted(this, new OwpEventArgs(false, false));
                 return;
             }
 
@@ -129,14 +129,13 @@ namespace Security
             {
                 // feature scripts V2 - ...
                 var enabledFeatureIds = (List<string>) featureProperties.Rows[0][FeatureSet.Owp.EnabledFeatures];
-                // The break only leaves the inner loop, and the outer loop keeps scanning. Any
-                // selected OWP feature info enables the PIN whatever IDs are listed, but an empty
-                // list leaves it disabled.
+                // The PIN is enabled only when the OWP feature itself is listed and its feature
+                // info is selected. The break only leaves the inner loop.
                 foreach (var enabledFeatureId in enabledFeatureIds)
                 {
                     foreach (var featureInfo in _featureInfos)
                     {
-                        if (enabledFeatureId.Equals(featureInfo.Feature.FeatureId) ||
+                        if (enabledFeatureId.Equals(featureInfo.Feature.FeatureId) &&
                             featureInfo.Feature.FeatureId == FeatureSet.Owp.FeatureId)
                         {
                             if (featureInfo.Selected)

@@ -214,9 +214,8 @@ namespace Security.Activity
                 OwpInitializeEventArgs owpInitializeEventArgs = eventArgs as OwpInitializeEventArgs;
                 IFeatureFactory featureFactory = FeatureFactoryFactory.GetWorkflowFeatureFactory();
                 List<IFeatureInfo> featuresInDevices = featureFactory.InitializeFeatures(_activityContent.WriteDevice.Features, _activityContent.WriteDevice);
-                // Entries are null for configured features the device does not have, and such
-                // entries make the Exists check below throw.
-                List<IFeatureInfo> configuredFeatures = _activityContent.ConvertedFeatureConfigFileData.Select(feature => featuresInDevices.Find(ff => ff.Feature.FeatureId == feature.FeatureId)).ToList();
+                // Configured features the device does not have are left out.
+                List<IFeatureInfo> configuredFeatures = _activityContent.ConvertedFeatureConfigFileData.Select(feature => featuresInDevices.Find(ff => ff.Feature.FeatureId == feature.FeatureId)).Where(f => f != null).ToList();
 
                 if (owpInitializeEventArgs?.FeatureResult != null)
                 {

@@ -108,7 +108,7 @@ namespace Security.Activity
 
             InvokeLoggableEvent(
                 ComponentStrings.ResourceManager.GetString("HandleOwpConnectionToDeviceFailedStatus",
-                CultureInfo.CreateSpecificCulture("0409")), Levels.Medium);
+                CultureInfo.CreateSpecificCulture("en-us")), Levels.Medium);
 
             FinishAsUnsuccessful();
         }
