@@ -94,24 +94,24 @@ internal class FeaturePasswordStrategy : OwpStrategy
         if (!owpEventArgs.Success)
         {
             state = OemProtectionStatus.OemNotFailed;
-            message = Strings.ResourceStringSix;
+            message = Strings.text_enter_new_oem_pin;
         }
         // Password response received but no password to check
         else if (owpEventArgs.PasswordData != null && _passwordToCheck == null)
         {
             state = OemProtectionStatus.OemFailed;
-            message = Strings.ResourceStringSeven;
+            message = Strings.text_hide_oem_pin;
         }
         // Password response received and it differs from the password to check
         else if (owpEventArgs.PasswordData != null && !owpEventArgs.PasswordData.SequenceEqual(_passwordToCheck))
         {
             state = OemProtectionStatus.OemFailed;
-            message = Strings.ResourceStringNine;
+            message = Strings.text_show_oem_pin;
         }
         else if (!owpEventArgs.PasswordEnabled && _passwordToCheck != null)
         {
             state = OemProtectionStatus.RequiredPasswordNotPresented;
-            message = Strings.ResourceStringFive;
+            message = Strings.tab_title_show_oem_pin;
         }
 
         InvokePasswordVerified(state, message);

@@ -36,7 +36,7 @@ internal class OemPasswordStrategy : OrpStrategy
         // no AccessLevelSet subscription is left behind.
         if (passwordToUse == null)
         {
-            InvokePasswordSet(OemProtectionStatus.OemNotFailed, Strings.ResourceStringSix);
+            InvokePasswordSet(OemProtectionStatus.OemNotFailed, Strings.text_enter_new_oem_pin);
             return;
         }
 
@@ -53,7 +53,7 @@ internal class OemPasswordStrategy : OrpStrategy
     {
         if (accessLevel.Password == null)
         {
-            InvokePasswordSet(OemProtectionStatus.OemNotFailed, Strings.ResourceStringSix);
+            InvokePasswordSet(OemProtectionStatus.OemNotFailed, Strings.text_enter_new_oem_pin);
             return;
         }
         AccessControl.AccessLevelSet += HandleAccessLevelSet_Set;

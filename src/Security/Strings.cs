@@ -62,7 +62,7 @@ namespace Security {
         /// Each property looks its key up on every access, so a change to Culture takes effect
         /// immediately. A missing key yields null.
         /// </summary>
-        internal static string ResourceStringOne {
+        internal static string reset_oem_pin_message {
             get {
                 return ResourceManagerInstance.GetString("reset_oem_pin_message", resourceCulture);
             }
@@ -72,49 +72,49 @@ namespace Security {
         /// Keys are spelled exactly as in the .resx file, and renaming one there requires
         /// regenerating this class.
         /// </summary>
-        internal static string ResourceStringTwo {
+        internal static string reset_oem_pin_title {
             get {
                 return ResourceManagerInstance.GetString("reset_oem_pin_title", resourceCulture);
             }
         }
         
-        internal static string ResourceStringThree {
+        internal static string tab_title_hide_oem_pin {
             get {
                 return ResourceManagerInstance.GetString("tab_title_hide_oem_pin", resourceCulture);
             }
         }
         
-        internal static string ResourceStringFour {
+        internal static string tab_title_set_oem_pin {
             get {
                 return ResourceManagerInstance.GetString("tab_title_set_oem_pin", resourceCulture);
             }
         }
         
-        internal static string ResourceStringFive {
+        internal static string tab_title_show_oem_pin {
             get {
                 return ResourceManagerInstance.GetString("tab_title_show_oem_pin", resourceCulture);
             }
         }
         
-        internal static string ResourceStringSix {
+        internal static string text_enter_new_oem_pin {
             get {
                 return ResourceManagerInstance.GetString("text_enter_new_oem_pin", resourceCulture);
             }
         }
         
-        internal static string ResourceStringSeven {
+        internal static string text_hide_oem_pin {
             get {
                 return ResourceManagerInstance.GetString("text_hide_oem_pin", resourceCulture);
             }
         }
         
-        internal static string ResourceStringEight {
+        internal static string text_reset_oem_pin {
             get {
                 return ResourceManagerInstance.GetString("text_reset_oem_pin", resourceCulture);
             }
         }
         
-        internal static string ResourceStringNine {
+        internal static string text_show_oem_pin {
             get {
                 return ResourceManagerInstance.GetString("text_show_oem_pin", resourceCulture);
             }

@@ -66,7 +66,7 @@ namespace Security.Activity
         /// </summary>
         public override string Name
         {
-            get { return Strings.ResourceStringOne; }
+            get { return Strings.reset_oem_pin_message; }
         }
 
         #region Protected Methods

@@ -35,7 +35,7 @@ namespace Security.Activity
             _activityContent = activityContent;
         }
 
-        public override string Name => Strings.ResourceStringThree;
+        public override string Name => Strings.tab_title_hide_oem_pin;
 
         protected override void ResetActivity()
         {
