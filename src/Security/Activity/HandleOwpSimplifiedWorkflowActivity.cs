@@ -57,7 +57,7 @@ namespace Security.Activity
                 {
                     // Completion arrives through CommInitializationDone, so the activity returns
                     // here without finishing.
-                    _proxy.CommInitializationDone += CommMonitor_DetectDone;
+                    _proxy.CommInitializationDone += OnCommInitializationDone;
                     _proxy.InitializeCommunication(_activityContent.WriteDevice.Node,
                         ReadWriteStatus.Write,
                         _activityContent.RetryFailedComPorts);
@@ -68,11 +68,11 @@ namespace Security.Activity
             InvokeDone(new SuccessPurpose());
         }
 
-        private void CommMonitor_DetectDone(object sender, StatusEventArgs eventArgs)
+        private void OnCommInitializationDone(object sender, StatusEventArgs eventArgs)
         {
             // Unsubscribe first so a later initialization on the same proxy does not call back
             // into this activity.
-            _proxy.CommInitializationDone -= CommMonitor_DetectDone;
+            _proxy.CommInitializationDone -= OnCommInitializationDone;
 
             // Cancellation is checked before Result, so a cancelled run never counts as a failed
             // connection.
@@ -85,13 +85,13 @@ namespace Security.Activity
             if (eventArgs.Result)
             {
                 var owp = eventArgs as OwpInitializeEventArgs;
-                var selectedFeatures = ListFeatures();
+                var selectedFeatures = ListSelectedFeatures();
                 // Writing needs both a script from the device and at least one selected feature
                 // that supports OEM write protection. Without either, the step still ends in
                 // success.
                 if (owp?.FeatureResult != null && selectedFeatures.Exists(f => f.IsOemWriteProtectable))
                 {
-                    ListFeatures(owp.FeatureResult);
+                    WriteOwpFeature(owp.FeatureResult);
                     return;
                 }
                 InvokeDone(new SuccessPurpose());
@@ -117,7 +117,7 @@ namespace Security.Activity
         /// Builds the features with the Mes profile, loads the device script into the Owp feature,
         /// and writes only that feature.
         /// </summary>
-        private void ListFeatures(FeatureResult owp)
+        private void WriteOwpFeature(FeatureResult owp)
         {
             var featureFactory = FeatureFactoryFactory.GetFeatureFactory(ApplicationProfile.Mes);
 
@@ -144,7 +144,7 @@ namespace Security.Activity
             // result as the script. Anything else ends with success.
             if (e.Result != null && e.Result.Length > 0 && e.Result != FeatureResult.DataReadFailed)
             {
-                ListFeatures(e.Result);
+                WriteOwpFeature(e.Result);
                 return;
             }
             
@@ -155,7 +155,7 @@ namespace Security.Activity
         /// Collects the selected feature infos from every handler list in DeviceFeatures. The list
         /// is empty when nothing is selected.
         /// </summary>
-        private List<IFeatureInfo> ListFeatures()
+        private List<IFeatureInfo> ListSelectedFeatures()
         {
             var masterFeatureHandlerList =
                 _activityContent.DeviceFeatures.Values.SelectMany(masterFeatureHandler => masterFeatureHandler);
