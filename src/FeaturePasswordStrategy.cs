@@ -16,7 +16,7 @@ internal class FeaturePasswordStrategy : OwpStrategy
 {
     private readonly List<IFeatureInfo> _featureInfos;
 
-    private OwpSecurityHandler _facade;
+    private OwpSecurityHandler _owpSecurityHandler;
     private byte[] _passwordToCheck;
 
     public FeaturePasswordStrategy(int featureVersion, List<IFeatureInfo> featureInfos)
@@ -50,9 +50,9 @@ internal class FeaturePasswordStrategy : OwpStrategy
             _passwordToCheck = password;
 
         // A new handler per call; each completion detaches from the handler that raised it.
-        _facade = new OwpSecurityHandler(commManager);
-        _facade.PasswordReadCompleted += OwpFacadeOwpPasswordState;
-        _facade.Init(node, _featureInfos, FeatureVersion);
+        _owpSecurityHandler = new OwpSecurityHandler(commManager);
+        _owpSecurityHandler.PasswordReadCompleted += OnPasswordReadCompleted;
+        _owpSecurityHandler.Init(node, _featureInfos, FeatureVersion);
     }
     /// <summary>
     /// Authenticate the string password to the device
@@ -80,9 +80,9 @@ internal class FeaturePasswordStrategy : OwpStrategy
     {
     }
 
-    private void OwpFacadeOwpPasswordState(object sender, OwpEventArgs owpEventArgs)
+    private void OnPasswordReadCompleted(object sender, OwpEventArgs owpEventArgs)
     {
-        ((OwpSecurityHandler)sender).PasswordReadCompleted -= OwpFacadeOwpPasswordState;
+        ((OwpSecurityHandler)sender).PasswordReadCompleted -= OnPasswordReadCompleted;
 
         var state = OemProtectionStatus.Succeed;
 
