@@ -109,7 +109,7 @@ namespace Security
             // into this handler.
             _owpScript.FeatureReceived -= CheckPasswordEnabled;
 
-            // the GET request is differnet in feature scripts V0 - V1 and V2 - ...
+            // the GET request is different in feature scripts V0 - V1 and V2 - ...
             var featureProperties = _owpScript.GetData(_enabledName);
             // A null table means the state was not read, which is reported as a failed read.
             if (featureProperties == null)
@@ -167,8 +167,7 @@ namespace Security
         private void ReadPassword(object sender, FeatureEventArgs featureEventArgs)
         {
             _owpScript.FeatureReceived -= ReadPassword;
-            var success = featureEventArgs.Result;
-            ReadPassword(success);
+            ReadPassword(featureEventArgs.Result);
         }
 
         /// <summary>
@@ -202,19 +201,19 @@ namespace Security
             {
                 case 0:
                 case 1:
-                    return (OwpScript)new FeatureOwp.FeatureOwp().GetScript("OWP_V1_Script.lua", _commManager);
+                    return new FeatureOwp.FeatureOwp().GetScript("OWP_V1_Script.lua", _commManager);
                 case 2:
-                    return (OwpScript)new FeatureOwp.FeatureOwp().GetScript("OWP_V2_Script.lua", _commManager);
+                    return new FeatureOwp.FeatureOwp().GetScript("OWP_V2_Script.lua", _commManager);
                 case 3:
-                    return (OwpScript)new FeatureOwp.FeatureOwp().GetScript("OWP_V3_Script.lua", _commManager);
+                    return new FeatureOwp.FeatureOwp().GetScript("OWP_V3_Script.lua", _commManager);
                 case 4:
-                    return (OwpScript)new FeatureOwp.FeatureOwp().GetScript("OWP_V4_Script.lua", _commManager);
+                    return new FeatureOwp.FeatureOwp().GetScript("OWP_V4_Script.lua", _commManager);
                 case 5:
-                    return (OwpScript)new FeatureOwp.FeatureOwp().GetScript("OWP_V5_Script.lua", _commManager);
+                    return new FeatureOwp.FeatureOwp().GetScript("OWP_V5_Script.lua", _commManager);
                 case 6:
-                    return (OwpScript)new FeatureOwp.FeatureOwp().GetScript("OWP_V6_Script.lua", _commManager);
+                    return new FeatureOwp.FeatureOwp().GetScript("OWP_V6_Script.lua", _commManager);
                 case 7:
-                    return (OwpScript)new FeatureOwp.FeatureOwp().GetScript("OWP_V7_Script.lua", _commManager);
+                    return new FeatureOwp.FeatureOwp().GetScript("OWP_V7_Script.lua", _commManager);
                 default:
                     throw new ArgumentException(string.Format("No OWP script for FeatureVersion = {0}", featureVersion));
             }
