@@ -300,7 +300,7 @@ namespace Security.Activity
             // Versions 4 and below fail when OWP is enabled on the device; versions above 4 fail
             // when HandleNewlyEnabledOrDisabledOwp returns true. In both cases the project does
             // not match the device.
-            if ((_owpFeatureInfo.ViewModel.FeatureVersion <= 4 && _owpFeatureInfo.ViewModel.FeatureEnabled) || (_owpFeatureInfo.ViewModel.FeatureVersion > 4 && HandleNewlyEnabledOrDisabledOwp()==true))
+            if ((_owpFeatureInfo.ViewModel.FeatureVersion <= 4 && _owpFeatureInfo.ViewModel.FeatureEnabled) || (_owpFeatureInfo.ViewModel.FeatureVersion > 4 && HandleNewlyEnabledOrDisabledOwp()))
             {
                 _activityContent.LastExitCode = ExitCode.Failure;
 
