@@ -12,7 +12,7 @@ using Utility;
 /// </summary>
 internal class OemPasswordStrategy : OrpStrategy
 {
-    private const byte OEM_ACCESS_LEVEL_ID = 10;
+    private const byte ZENTEVIK_ACCESS_LEVEL_ID = 10;
     private static readonly byte[] _readManufacturerPassword = { 0x00, 0x00, 0x00, 0x00 };
 
     /// <summary>
@@ -28,7 +28,7 @@ internal class OemPasswordStrategy : OrpStrategy
         byte[] passwordToUse = password;
         if (profile == ApplicationProfile.QM)
         {
-            accessLevelIdToUse = OEM_ACCESS_LEVEL_ID;
+            accessLevelIdToUse = ZENTEVIK_ACCESS_LEVEL_ID;
             passwordToUse = _readManufacturerPassword;
         }
 

@@ -27,9 +27,8 @@ internal class ZentevikPasswordStrategy : OwpStrategy
     public override void VerifyPassword(byte[] password, ApplicationProfile profile, ICommunicationManager commManager,
         bool setPassword, NetworkNode node)
     {
-        // Note the IDs swap meaning here: QM logs in at ZENTEVIK_ACCESS_LEVEL_ID (0x0A) with the
-        // manufacturer password, while all other profiles use OEM_ACCESS_LEVEL_ID (0x0C) with the
-        // user's password.
+        // QM logs in at ZENTEVIK_ACCESS_LEVEL_ID (0x0A) with the manufacturer password, while all
+        // other profiles use OEM_ACCESS_LEVEL_ID (0x0C) with the user's password.
         byte accessLevelId = OEM_ACCESS_LEVEL_ID;
         byte[] passwordToUse = password;
         if (profile == ApplicationProfile.QM)
